@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using NUnit.Framework;
+
+namespace Tests
+{
+    public class UninstallTests
+    {
+        private string installDir;
+
+        [SetUp]
+        public void SetUp()
+        {
+            Environment.CurrentDirectory = Env.NewDir();
+            installDir = Env.NewDir();
+            File.Copy(typeof(EnvyUninstall.Remover).Assembly.Location, Path.Combine(installDir, "EnvyUninstall.exe"));
+            Directory.CreateDirectory(Env.DataDir);
+        }
+
+        // U2, U3: /S removes the install's traces; the batch file, run by stubs/cmd.exe, deletes the
+        // folder once the uninstaller has exited, and the data folder only with --data.
+        [TestCase(false, "OtherApp.PDF", "OtherApp.PDF")]
+        [TestCase(true, "EnvyPDF.PDF", null)]
+        public void SilentRemovesEverything(bool data, string pdfDefault, string pdfDefaultAfter)
+        {
+            Env.PlantInstall(pdfDefault);
+            string exe = Path.Combine(installDir, "EnvyUninstall.exe");
+            Assert.That(data ? Env.Mono(exe, "/S", "--data") : Env.Mono(exe, "--silent"), Is.EqualTo(0));
+            Env.AssertRemoved(pdfDefaultAfter);
+            Env.WaitFor(() => !Directory.Exists(installDir), "install folder deleted");
+            Assert.That(Directory.Exists(Env.DataDir), Is.EqualTo(!data), "data folder");
+        }
+
+        // U1: "Remove ENVY PDF" with the box ticked removes everything and passes the box on.
+        [Test]
+        public void WindowRemoves()
+        {
+            Env.PlantInstall("EnvyPDF.PDF");
+            File.Delete(EnvyUninstall.Remover.LogPath);
+            bool busyShown = false;
+            using (var form = new EnvyUninstall.UninstallForm())
+            {
+                Env.Run(form, delegate
+                {
+                    Env.Find<CheckBox>(form, "Also delete my bookmarks and ink").Checked = true;
+                    Env.Find<Button>(form, "Remove ENVY PDF").PerformClick();
+                    busyShown = Env.Find<Label>(form, "Removing ENVY PDF...").Visible;
+                });
+            }
+            Assert.That(busyShown);
+            Env.AssertRemoved(null);
+            StringAssert.Contains("data=True", File.ReadAllText(EnvyUninstall.Remover.LogPath));
+        }
+
+        [Test]
+        public void KeepItRemovesNothing()
+        {
+            Env.PlantInstall("EnvyPDF.PDF");
+            using (var form = new EnvyUninstall.UninstallForm())
+            {
+                Env.Run(form, delegate { Env.Find<Button>(form, "Keep it").PerformClick(); });
+            }
+            Assert.That(Env.KeyExists(Env.UninstallKey));
+            Assert.That(File.Exists(Env.DesktopLink));
+            Assert.That(Directory.Exists(Env.StartMenu));
+        }
+    }
+}
