@@ -80,11 +80,20 @@ namespace Tests
             return null;
         }
 
-        /// <summary>Runs the form's message loop and does the user's part once it is shown.</summary>
-        public static void Run(Form form, Action user)
+        /// <summary>
+        /// Runs the form's message loop: does the user's part once it is shown, then closes it when
+        /// until() holds, or after 20 seconds.
+        /// </summary>
+        public static void Run(Form form, Action user, Func<bool> until = null)
         {
-            form.Shown += delegate { user(); };
-            Application.Run(form);
+            using (var poll = new System.Windows.Forms.Timer())
+            {
+                int ticks = 0;
+                poll.Interval = 100;
+                poll.Tick += delegate { if ((until != null && until()) || ++ticks > 200) form.Close(); };
+                form.Shown += delegate { if (user != null) user(); poll.Start(); };
+                Application.Run(form);
+            }
         }
 
         public static bool KeyExists(string name)
