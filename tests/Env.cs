@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -69,11 +71,12 @@ namespace Tests
             Assert.That(done(), what);
         }
 
+        /// <summary>The first control of type T under root with that text, or with any text when text is null.</summary>
         public static T Find<T>(Control root, string text) where T : Control
         {
             foreach (Control c in root.Controls)
             {
-                if (c is T && c.Text == text) return (T)c;
+                if (c is T && (text == null || c.Text == text)) return (T)c;
                 T inner = Find<T>(c, text);
                 if (inner != null) return inner;
             }
@@ -96,6 +99,23 @@ namespace Tests
             }
         }
 
+        /// <summary>Closes each message box as it opens and keeps its text: Mono's MessageBox is a form of its own.</summary>
+        public static System.Windows.Forms.Timer CloseMessageBoxes(List<string> said)
+        {
+            var poll = new System.Windows.Forms.Timer();
+            poll.Interval = 100;
+            poll.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    said.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                    box.Close();
+                }
+            };
+            poll.Start();
+            return poll;
+        }
+
         public static bool KeyExists(string name)
         {
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(name)) return k != null;
@@ -114,7 +134,6 @@ namespace Tests
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\.pdf")) k.SetValue("", pdfDefault);
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\.pdf\OpenWithProgids")) k.SetValue("EnvyPDF.PDF", "");
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\RegisteredApplications")) k.SetValue("ENVY PDF", @"Software\ENVYPDF\Capabilities");
-            Registry.CurrentUser.Flush();
             Directory.CreateDirectory(Path.GetDirectoryName(DesktopLink));
             File.WriteAllText(DesktopLink, "");
             Directory.CreateDirectory(StartMenu);

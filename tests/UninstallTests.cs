@@ -32,7 +32,9 @@ namespace Tests
             Assert.That(Directory.Exists(Env.DataDir), Is.EqualTo(!data), "data folder");
         }
 
-        // U1: "Remove ENVY PDF" with the box ticked removes everything and passes the box on.
+        // U1: "Remove ENVY PDF" with the box ticked removes everything and passes the box on. In this
+        // process the uninstaller's folder is the test runner's, so no cmd.exe is on PATH: U3's
+        // scheduled delete fails, and is logged after the other steps.
         [Test]
         public void WindowRemoves()
         {
@@ -50,7 +52,7 @@ namespace Tests
             }
             Assert.That(busyShown);
             Env.AssertRemoved(null);
-            StringAssert.Contains("data=True", File.ReadAllText(EnvyUninstall.Remover.LogPath));
+            Assert.That(File.ReadAllText(EnvyUninstall.Remover.LogPath), Does.Contain("data=True").And.Contain("associations removed").And.Contain("schedule: "));
         }
 
         [Test]
