@@ -14,18 +14,22 @@ namespace Tests
         {
             Environment.CurrentDirectory = Env.NewDir();
             installDir = Env.NewDir();
-            File.Copy(typeof(EnvyUninstall.Remover).Assembly.Location, Path.Combine(installDir, "EnvyUninstall.exe"));
             Directory.CreateDirectory(Env.DataDir);
         }
 
         // U2, U3: /S removes the install's traces; the batch file, run by stubs/cmd.exe, deletes the
-        // folder once the uninstaller has exited, and the data folder only with --data.
-        [TestCase(false, "OtherApp.PDF", "OtherApp.PDF")]
-        [TestCase(true, "EnvyPDF.PDF", null)]
-        public void SilentRemovesEverything(bool data, string pdfDefault, string pdfDefaultAfter)
+        // folder once the uninstaller has exited, and the data folder only with --data. cmd reads
+        // the batch file in the OEM code page, so a folder named in other letters than ASCII goes too.
+        [TestCase(false, "OtherApp.PDF", "OtherApp.PDF", "ENVY PDF")]
+        [TestCase(true, "EnvyPDF.PDF", null, "ENVY PDF")]
+        [TestCase(false, "OtherApp.PDF", "OtherApp.PDF", "José")]
+        public void SilentRemovesEverything(bool data, string pdfDefault, string pdfDefaultAfter, string folder)
         {
             Env.PlantInstall(pdfDefault);
+            installDir = Path.Combine(installDir, folder);
+            Directory.CreateDirectory(installDir);
             string exe = Path.Combine(installDir, "EnvyUninstall.exe");
+            File.Copy(typeof(EnvyUninstall.Remover).Assembly.Location, exe);
             Assert.That(data ? Env.Mono(exe, "/S", "--data") : Env.Mono(exe, "--silent"), Is.EqualTo(0));
             Env.AssertRemoved(pdfDefaultAfter);
             Env.WaitFor(() => !Directory.Exists(installDir), "install folder deleted");

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -239,9 +240,9 @@ namespace EnvyUninstall
 				// its last step; cmd has already read the line by then, so the delete does not cut
 				// the run short.
 				sb.AppendLine("del /f /q \"%~f0\" >nul 2>&1");
-				// Encoding.Default writes the ANSI code page that cmd reads batch files in, so
-				// non-ASCII characters in the paths match the folders on disk.
-				File.WriteAllText(batch, sb.ToString(), Encoding.Default);
+				// cmd reads batch files in the OEM code page, not the ANSI one, so the script is
+				// written in it for non-ASCII characters in the paths to match the folders on disk.
+				File.WriteAllText(batch, sb.ToString(), Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
 				// The doubled quotes around the path survive cmd's /c quote stripping, so a temp
 				// path containing spaces still runs as one argument.
 				ProcessStartInfo psi = new ProcessStartInfo("cmd.exe", "/c \"\"" + batch + "\"\"");
