@@ -206,8 +206,9 @@ namespace EdgePdf
             // Title spans from 10px after the logo to 12px before the minimize button, never
             // narrower than 20px; EndEllipsis trims overflow.
             Rectangle tr = new Rectangle(logoRect.Right + 10, 0, Math.Max(20, btnMin.Left - logoRect.Right - 22), Height);
-            TextRenderer.DrawText(g, title, new Font("Segoe UI", 9.75f, FontStyle.Regular), tr, tc,
-                TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
+            using (var font = new Font("Segoe UI", 9.75f, FontStyle.Regular))
+                TextRenderer.DrawText(g, title, font, tr, tc,
+                    TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
         }
 
         /// <summary>
