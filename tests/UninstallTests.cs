@@ -7,13 +7,10 @@ namespace Tests
 {
     public class UninstallTests
     {
-        private string installDir;
-
         [SetUp]
         public void SetUp()
         {
             Environment.CurrentDirectory = Env.NewDir();
-            installDir = Env.NewDir();
             Directory.CreateDirectory(Env.DataDir);
         }
 
@@ -26,7 +23,7 @@ namespace Tests
         public void SilentRemovesEverything(bool data, string pdfDefault, string pdfDefaultAfter, string folder)
         {
             Env.PlantInstall(pdfDefault);
-            installDir = Path.Combine(installDir, folder);
+            string installDir = Path.Combine(Env.NewDir(), folder);
             Directory.CreateDirectory(installDir);
             string exe = Path.Combine(installDir, "EnvyUninstall.exe");
             File.Copy(typeof(EnvyUninstall.Remover).Assembly.Location, exe);
