@@ -20,7 +20,7 @@ namespace EdgePdf
         /// Appends one line prefixed with milliseconds since start; any write failure is swallowed
         /// so logging can never stop the viewer.
         /// </summary>
-        internal static void L(string s)
+        internal static void Log(string s)
         {
             try
             {
