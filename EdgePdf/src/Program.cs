@@ -51,10 +51,9 @@ namespace EdgePdf
             }
             catch (Exception ex)
             {
-                Exception error = ex;
                 // A synchronous failure becomes an unstarted task that throws the same exception
                 // when run, so the form sees one error path either way.
-                envTask = new Task<CoreWebView2Environment>(() => { throw error; });
+                envTask = new Task<CoreWebView2Environment>(() => { throw ex; });
             }
 
             string file = null;
