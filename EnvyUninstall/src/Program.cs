@@ -88,13 +88,7 @@ namespace EnvyUninstall
 		public static void Run(bool deleteData)
 		{
 			string dir = InstallDir;
-			Log(string.Concat(new object[]
-			{
-				"remove ",
-				dir,
-				" data=",
-				deleteData
-			}));
+			Log("remove " + dir + " data=" + deleteData);
 			try
 			{
 				// Each step that can fail has its own catch. A locked file or a missing key is
