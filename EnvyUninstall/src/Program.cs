@@ -133,9 +133,9 @@ namespace EnvyUninstall
 					File.Delete(lnk);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log("desktop link: " + ex2.Message);
+				Log("desktop link: " + ex.Message);
 			}
 			try
 			{
@@ -145,9 +145,9 @@ namespace EnvyUninstall
 					Directory.Delete(menu, true);
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				Log("start menu: " + ex3.Message);
+				Log("start menu: " + ex.Message);
 			}
 			// Must run last. The other steps need this process running, and the scheduled script
 			// deletes the folder this executable lives in.
@@ -174,27 +174,27 @@ namespace EnvyUninstall
 						key.DeleteValue("EnvyPDF.PDF", false);
 					}
 				}
-				using (RegistryKey key2 = Registry.CurrentUser.OpenSubKey("Software\\Classes\\.pdf", true))
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Classes\\.pdf", true))
 				{
-					if (key2 != null)
+					if (key != null)
 					{
-						string current = ((key2.GetValue("") as string) ?? "");
+						string current = key.GetValue("") as string ?? "";
 						// Only clears the default when it still names this app's ProgId. A missing
 						// or non-string value reads as "", which never matches.
 						if (string.Equals(current, "EnvyPDF.PDF", StringComparison.OrdinalIgnoreCase))
 						{
-							key2.DeleteValue("", false);
+							key.DeleteValue("", false);
 						}
 					}
 				}
 				Registry.CurrentUser.DeleteSubKeyTree("Software\\Classes\\EnvyPDF.PDF", false);
 				Registry.CurrentUser.DeleteSubKeyTree("Software\\Classes\\Applications\\EnvyPDF.exe", false);
 				Registry.CurrentUser.DeleteSubKeyTree("Software\\ENVYPDF", false);
-				using (RegistryKey key3 = Registry.CurrentUser.OpenSubKey("Software\\RegisteredApplications", true))
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\RegisteredApplications", true))
 				{
-					if (key3 != null)
+					if (key != null)
 					{
-						key3.DeleteValue("ENVY PDF", false);
+						key.DeleteValue("ENVY PDF", false);
 					}
 				}
 				Log("associations removed");
