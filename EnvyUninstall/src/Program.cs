@@ -433,7 +433,7 @@ namespace EnvyUninstall
 			// Shrinks the rectangle by one pixel so the right and bottom edges of the outline fall
 			// inside the control.
 			Rectangle r = new Rectangle(0, 0, base.Width - 1, base.Height - 1);
-			using (GraphicsPath gp = Ui.Round(r, 9))
+			using (GraphicsPath gp = Ui.Round(r, Radius))
 			{
 				if (this.Outline)
 				{
@@ -462,9 +462,9 @@ namespace EnvyUninstall
 					using (Pen shine = new Pen(Color.FromArgb(44, Color.White)))
 					{
 						// Short highlight lines along the top and left edges, set in by the corner
-						// radius of 9 so they stay off the rounded corners.
-						g.DrawLine(shine, 9, 1, base.Width - 9 - 1, 1);
-						g.DrawLine(shine, 1, 9, 1, base.Height - 9 - 1);
+						// radius so they stay off the rounded corners.
+						g.DrawLine(shine, Radius, 1, base.Width - Radius - 1, 1);
+						g.DrawLine(shine, 1, Radius, 1, base.Height - Radius - 1);
 					}
 				}
 			}
