@@ -354,9 +354,9 @@ namespace EnvyUninstall
 	{
 		private const int Radius = 9;
 
-		public Color Fill1 = Color.FromArgb(224, 90, 79);
+		public Color FillTop = Color.FromArgb(224, 90, 79);
 
-		public Color Fill2 = Color.FromArgb(198, 40, 40);
+		public Color FillBottom = Color.FromArgb(198, 40, 40);
 
 		public bool Outline;
 
@@ -449,9 +449,9 @@ namespace EnvyUninstall
 				}
 				else
 				{
-					Color c2 = this.down ? Color.FromArgb(190, 45, 40) : (this.hot ? Color.FromArgb(238, 108, 97) : this.Fill1);
-					Color to = this.down ? Color.FromArgb(150, 25, 25) : (this.hot ? Color.FromArgb(205, 48, 48) : this.Fill2);
-					using (LinearGradientBrush br = new LinearGradientBrush(r, c2, to, 90f))
+					Color top = this.down ? Color.FromArgb(190, 45, 40) : (this.hot ? Color.FromArgb(238, 108, 97) : this.FillTop);
+					Color bottom = this.down ? Color.FromArgb(150, 25, 25) : (this.hot ? Color.FromArgb(205, 48, 48) : this.FillBottom);
+					using (LinearGradientBrush br = new LinearGradientBrush(r, top, bottom, 90f))
 					{
 						g.FillPath(br, gp);
 					}
