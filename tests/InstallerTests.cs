@@ -53,7 +53,7 @@ namespace Tests
             Env.Find<CheckBox>(form, box).Checked = false;
         }
 
-        // S3, S4: Install fills the folder, the registry and both links, shows the engine warning,
+        // Install fills the folder, the registry and both links, shows the engine warning,
         // and the ticked launch box starts the installed reader.
         [Test]
         public void InstallReachesTheFinishPage()
@@ -86,7 +86,7 @@ namespace Tests
             }
         }
 
-        // S3: a cleared shortcut box takes away that link and leaves the other.
+        // A cleared shortcut box takes away that link and leaves the other.
         [Test]
         public void ClearedShortcutBoxLeavesTheOther()
         {
@@ -103,7 +103,7 @@ namespace Tests
             }
         }
 
-        // S3: an empty folder is refused at once, a folder that can't be made (a file's path) by the
+        // An empty folder is refused at once, a folder that can't be made (a file's path) by the
         // install; each with its message, back on the welcome page, with nothing registered.
         // (Mono's TextBox holds no path that Path.GetFullPath refuses, so that check can't be tried.)
         [Test]
@@ -130,7 +130,7 @@ namespace Tests
             }
         }
 
-        // S1: a registered install whose folder exists opens as an update on that folder.
+        // A registered install whose folder exists opens as an update on that folder.
         [Test]
         public void RegisteredInstallOpensAsUpdate()
         {
@@ -150,7 +150,7 @@ namespace Tests
             }
         }
 
-        // S2: the folder picked in Browse's dialog (here its "Personal" node, the home folder) goes into the box.
+        // The folder picked in Browse's dialog (here its "Personal" node, the home folder) goes into the box.
         [Test]
         public void BrowsePicksTheFolder()
         {
@@ -179,7 +179,7 @@ namespace Tests
             Assert.That(picked, Is.EqualTo(Environment.GetFolderPath(Environment.SpecialFolder.Personal)));
         }
 
-        // S5: closing while setup runs is refused with a message; afterwards the window closes.
+        // Closing while setup runs is refused with a message; afterwards the window closes.
         [Test]
         public void ClosingWhileBusyIsRefused()
         {

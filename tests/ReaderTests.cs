@@ -22,7 +22,7 @@ namespace Tests
             return form.Controls.OfType<TitleBar>().Single();
         }
 
-        // R1, R4, R6: EnvyPDF.exe file.pdf --eval ... --shot out.png opens the file, runs the script,
+        // EnvyPDF.exe file.pdf --eval ... --shot out.png opens the file, runs the script,
         // saves a PNG of the page and exits, logging each step.
         [Test]
         public void ShotSavesThePageAndExits()
@@ -40,7 +40,7 @@ namespace Tests
                 .And.Contain("eval: null").And.Contain("shot saved: " + png));
         }
 
-        // R5: a failed or an unstarted environment task ends in the message, not in a crash.
+        // A failed or an unstarted environment task ends in the message, not in a crash.
         [Test]
         public void NoEnvironmentShowsTheMessage()
         {
@@ -58,7 +58,7 @@ namespace Tests
             }
         }
 
-        // R1, R2: with no file the title is "ENVY PDF"; maximizing shows the restore glyph, and back.
+        // With no file the title is "ENVY PDF"; maximizing shows the restore glyph, and back.
         [Test]
         public void WindowStateDrivesTheTitleBar()
         {
@@ -78,7 +78,7 @@ namespace Tests
             Assert.That(kinds, Is.EqualTo(new[] { CaptionKind.Restore, CaptionKind.Maximize }));
         }
 
-        // R3: AppsUseLightTheme 0 gives a dark title bar, 1 a light one.
+        // AppsUseLightTheme 0 gives a dark title bar, 1 a light one.
         [Test]
         public void AppsThemeSetsTheTitleBar()
         {

@@ -14,7 +14,7 @@ namespace Tests
             Directory.CreateDirectory(Env.DataDir);
         }
 
-        // U2, U3: /S removes the install's traces; the batch file, run by stubs/cmd.exe, deletes the
+        // /S removes the install's traces; the batch file, run by stubs/cmd.exe, deletes the
         // folder once the uninstaller has exited, and the data folder only with --data. cmd reads
         // the batch file in the OEM code page, so a folder named in other letters than ASCII goes too.
         [TestCase(false, "OtherApp.PDF", "OtherApp.PDF", "ENVY PDF")]
@@ -33,8 +33,8 @@ namespace Tests
             Assert.That(Directory.Exists(Env.DataDir), Is.EqualTo(!data), "data folder");
         }
 
-        // U1: "Remove ENVY PDF" with the box ticked removes everything and passes the box on. In this
-        // process the uninstaller's folder is the test runner's, so no cmd.exe is on PATH: U3's
+        // "Remove ENVY PDF" with the box ticked removes everything and passes the box on. In this
+        // process the uninstaller's folder is the test runner's, so no cmd.exe is on PATH: the
         // scheduled delete fails, and is logged after the other steps.
         [Test]
         public void WindowRemoves()
